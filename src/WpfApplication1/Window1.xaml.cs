@@ -89,13 +89,11 @@ namespace WpfApplication1
                     string path = Path.Combine(dirName, "PRIVATE");
                     if (Directory.Exists(path))
                     {
-                        // RenameFolder clears both message lists on each call, so only the last
-                        // folder's messages reach the final report.
                         if (renamer.RenameFolder(path))
                         {
                             flgSomeTrue = true;
                         }
-                        else if (flgSomeTrue)
+                        else
                         {
                             flgSomeFalse = true;
                         }
@@ -136,17 +134,19 @@ namespace WpfApplication1
         private void button2_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.FolderBrowserDialog fsd = new System.Windows.Forms.FolderBrowserDialog();
-            // The dialog result is ignored; on cancel SelectedPath is empty and the text box is
-            // cleared.
-            fsd.ShowDialog();
-            inTB.Text = fsd.SelectedPath;
+            if (fsd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                inTB.Text = fsd.SelectedPath;
+            }
         }
 
         private void button3_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.FolderBrowserDialog fsd = new System.Windows.Forms.FolderBrowserDialog();
-            fsd.ShowDialog();
-            outTB.Text = fsd.SelectedPath;
+            if (fsd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                outTB.Text = fsd.SelectedPath;
+            }
         }
     }
 
@@ -179,9 +179,6 @@ namespace WpfApplication1
         /// <param name="dir">AVCHDフォルダのPRIVATEフォルダまたはPRIVATEフォルダの親フォルダ</param>
         public bool RenameFolder(string dir)
         {
-            NormalMessageList.Clear();
-            ErrorMessageList.Clear();
-
             //親フォルダが渡された場合、PRIVATEフォルダに切り替える
             if (Directory.Exists(Path.Combine(dir, "PRIVATE")))
             {
@@ -537,6 +534,7 @@ namespace WpfApplication1
                     // date.
                     File.SetCreationTime(toFile, playItem.RecordDateTime);
                     File.SetLastWriteTime(toFile, playItem.RecordDateTime);
+                    NormalMessageList.Add("映像データを変換しました。file=" + toFile);
                 }
             }
         }

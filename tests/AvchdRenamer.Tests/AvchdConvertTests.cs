@@ -122,6 +122,22 @@ namespace AvchdRenamer.Tests
         }
 
         [Fact]
+        public void OneRenamerKeepsTheMessagesOfEveryCard()
+        {
+            Card.Make(Path.Combine(root, "card1"), Card.Mpls(TwoClips), "00001.m2ts");
+            Card.Make(Path.Combine(root, "card2"), Card.Mpls(TwoClips, indicator: "XXXX"), "00001.m2ts", "00002.m2ts");
+            AvchdConvert renamer = Renamer(true);
+
+            renamer.RenameFolder(Path.Combine(root, "card1", "PRIVATE"));
+            renamer.RenameFolder(Path.Combine(root, "card2", "PRIVATE"));
+
+            Assert.Equal(2, renamer.ErrorMessageList.Count);
+            Assert.Contains("00002.m2ts", renamer.ErrorMessageList[0]);
+            Assert.Contains("card2", renamer.ErrorMessageList[1]);
+            Assert.Contains("Birthday.m2ts", Assert.Single(renamer.NormalMessageList));
+        }
+
+        [Fact]
         public void EmptyDateFormatGivesClipNameOnly()
         {
             Card.Make(Path.Combine(root, "card"), Card.Mpls(TwoClips), "00001.m2ts", "00002.m2ts");
