@@ -66,13 +66,12 @@ namespace WpfApplication1
             string settingPath = GetSettingPath();
             if (File.Exists(settingPath))
             {
-                FileStream f1 = new FileStream(settingPath, FileMode.Open, FileAccess.Read);
-                System.Xml.Serialization.XmlSerializer xml = new System.Xml.Serialization.XmlSerializer(typeof(Settings));
-                // A malformed file throws here and the stream is not closed, since there is no
-                // try/finally.
-                object bResult = (object)xml.Deserialize(f1);
-                f1.Close();
-                Settings.Instance = (Settings)bResult;
+                using (FileStream f1 = new FileStream(settingPath, FileMode.Open, FileAccess.Read))
+                {
+                    System.Xml.Serialization.XmlSerializer xml = new System.Xml.Serialization.XmlSerializer(typeof(Settings));
+                    object bResult = (object)xml.Deserialize(f1);
+                    Settings.Instance = (Settings)bResult;
+                }
             }
         }
 

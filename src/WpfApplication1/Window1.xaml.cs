@@ -205,7 +205,7 @@ namespace WpfApplication1
                 return false;
             }
 
-            if (Directory.Exists(dir))
+            if (Directory.Exists(Path.Combine(dir, "PLAYLIST")))
             {
                 //PLAYLISTフォルダ
                 string playlistDir = Path.Combine(dir, "PLAYLIST");
@@ -240,7 +240,7 @@ namespace WpfApplication1
             List<PlayItem> playItemList = new List<PlayItem>();
 
             // ファイル読込
-            using (var bin = new MyBinaryReader(File.Open(mplsFile, FileMode.Open)))
+            using (var bin = new MyBinaryReader(File.Open(mplsFile, FileMode.Open, FileAccess.Read)))
             {
                 // All playlist fields are stored big-endian.
                 bin.Endian = Endian.Big;

@@ -79,6 +79,9 @@ namespace AvchdRenamer.Tests
             }
 
             Assert.False(Renamer(true).RenameFolder(outDir));
+            string noPlaylist = Path.Combine(root, "noplaylist", "PRIVATE", "AVCHDL", "BDMV");
+            Directory.CreateDirectory(noPlaylist);
+            Assert.False(Renamer(true).RenameFolder(noPlaylist));
         }
 
         [Fact]
