@@ -69,8 +69,7 @@ namespace WpfApplication1
                 using (FileStream f1 = new FileStream(settingPath, FileMode.Open, FileAccess.Read))
                 {
                     System.Xml.Serialization.XmlSerializer xml = new System.Xml.Serialization.XmlSerializer(typeof(Settings));
-                    object bResult = (object)xml.Deserialize(f1);
-                    Settings.Instance = (Settings)bResult;
+                    Settings.Instance = (Settings)xml.Deserialize(f1);
                 }
             }
         }
