@@ -360,8 +360,7 @@ namespace WpfApplication1
                     var indexExtensionDataAddressAbs = extensionDataStartAddress + dataBlockStartAddress;
                     Console.WriteLine("indexExtensionDataAddressAbs=" + indexExtensionDataAddressAbs);
                     bin.BaseStream.Position = indexExtensionDataAddressAbs;
-                    var tmp = bin.ReadBytes(4);
-                    var indexExtensionDataIndicator = System.Text.Encoding.UTF8.GetString(tmp);
+                    var indexExtensionDataIndicator = System.Text.Encoding.UTF8.GetString(bin.ReadBytes(4));
                     Console.WriteLine("indexExtensionDataIndicator=" + indexExtensionDataIndicator);
                     if (indexExtensionDataIndicator != "PLEX")
                     {
@@ -387,7 +386,6 @@ namespace WpfApplication1
                     string recordTimeAndDate;
                     byte avchdCharacterSet;
                     byte avchdNameLength;
-                    byte[] tmp_AvchdName;
                     string avchdName;
                     for (var avchdIndNo = 0; avchdIndNo < avchdIndCount; avchdIndNo++) {
                         Console.WriteLine("bin.BaseStream.Position=" + Convert.ToString(bin.BaseStream.Position, 16));
@@ -422,8 +420,7 @@ namespace WpfApplication1
                         Console.WriteLine("avchdNameLength=" + avchdNameLength);
 
                         Console.WriteLine("bin.BaseStream.Position=" + Convert.ToString(bin.BaseStream.Position, 16));
-                        tmp_AvchdName = bin.ReadBytes(avchdNameLength);
-                        avchdName = System.Text.Encoding.UTF8.GetString(tmp_AvchdName);
+                        avchdName = System.Text.Encoding.UTF8.GetString(bin.ReadBytes(avchdNameLength));
                         Console.WriteLine("avchdName=" + avchdName);
                         Console.WriteLine("bin.BaseStream.Position=" + Convert.ToString(bin.BaseStream.Position, 16));
 
@@ -468,7 +465,6 @@ namespace WpfApplication1
                     Console.WriteLine("makerModelCode=" + makerModelCode);
 
                     var addr0x2F01 = bin.ReadBytes(2);
-                    var addr0x2F02 = System.Text.Encoding.UTF8.GetString(addr0x2F01);
 
                     bin.BaseStream.Position += 4;
                     timeZone_tmp = bin.ReadByte();
@@ -483,8 +479,7 @@ namespace WpfApplication1
                     avchdNameLength = bin.ReadByte();
                     Console.WriteLine("avchdNameLength=" + avchdNameLength);
 
-                    tmp_AvchdName = bin.ReadBytes(avchdNameLength);
-                    avchdName = System.Text.Encoding.UTF8.GetString(tmp_AvchdName);
+                    avchdName = System.Text.Encoding.UTF8.GetString(bin.ReadBytes(avchdNameLength));
                     Console.WriteLine("avchdName=" + avchdName);
                 }
             }
@@ -570,7 +565,7 @@ namespace WpfApplication1
         /// </summary>
         private int Convert16TimeTo10(int num)
         {
-            return int.Parse(Convert.ToString(num, 16).ToString());
+            return int.Parse(Convert.ToString(num, 16));
         }
 
         class PlayItem
